@@ -8,7 +8,6 @@ using Bee.DotNet;
 using Bee.Core;
 using BeeBuildProgramCommon.Data;
 using ScriptCompilationBuildProgram.Data;
-using CachingMode = Bee.Core.CachingMode;
 
 namespace ScriptCompilationBuildProgram
 {
