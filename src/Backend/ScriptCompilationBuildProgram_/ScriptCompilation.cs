@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bee.Core;
@@ -36,7 +37,7 @@ namespace ScriptCompilationBuildProgram
                 var path = artifactsPath.Combine(assembly.Name + ".dll");
                 var debugSymbolPath = artifactsPath.Combine(assembly.Name + ".pdb");
                 var sourceFiles = assembly.SourceFiles.Select(Packages.Resolve).ToArray();
-                var prebuiltReferences = assembly.PrebuiltReferences.Select(reference => new DotNetAssembly(Packages.Resolve(reference), null, DebugFormat.PortablePdb, null, new DotNetAssembly[0], null, null));
+                var prebuiltReferences = assembly.PrebuiltReferences.Select(reference => new DotNetAssembly(Packages.Resolve(reference), null, DebugFormat.PortablePdb, null, Array.Empty<DotNetAssembly>(), null, null));
                 var references = assembly.References.Select(Setup).Concat(prebuiltReferences).ToArray();
                 var referencePaths = references.Select(a => a.Path).ToArray();
 
