@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using Bee.Core;
 
@@ -9,7 +10,7 @@ namespace BeeBuildProgramCommon
 {
     public class BuildProgramContext : IDisposable
     {
-        internal static readonly JsonSerializerOptions JsonOptions = new() {IncludeFields = true, WriteIndented = true};
+        internal static readonly JsonSerializerOptions JsonOptions = new() {IncludeFields = true, WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping};
         private readonly string[] m_Args;
 
         public BuildProgramContext(string[] args)
