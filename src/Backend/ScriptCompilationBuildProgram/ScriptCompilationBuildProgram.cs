@@ -29,12 +29,12 @@ namespace ScriptCompilationBuildProgram
             var scriptCompilationResult = ScriptCompilation.SetupScriptCompilation(scriptCompilationData.Assemblies, context.DagName, scriptCompilationData);
             DotNetAssembly[] codeGenAssemblies;
 
-            var codegenAssemblies = Array.Empty<AssemblyData_Out>();
+            var codeGenDataOut = Array.Empty<AssemblyData_Out>();
             if (scriptCompilationData.CodegenAssemblies != null)
             {
                 var codeGenCompilationResult = ScriptCompilation.SetupScriptCompilation(scriptCompilationData.CodegenAssemblies, ScriptCompilation.CodeGenDagNameFor(scriptCompilationData.BuildTarget), scriptCompilationData);
                 codeGenAssemblies = codeGenCompilationResult.AllAssemblies.ToArray();
-                codegenAssemblies = codeGenCompilationResult.DataOut;
+                codeGenDataOut = codeGenCompilationResult.DataOut;
             }
             else //If user has not used ILPostProcessingDependencies, then we just need to check in the actual script assemblies for codeGenAssemblies
             {
@@ -49,7 +49,7 @@ namespace ScriptCompilationBuildProgram
 
             context.OutputData.Add(new ScriptCompilationData_Out
             {
-                Assemblies = scriptCompilationResult.DataOut.Concat(codegenAssemblies).ToArray()
+                Assemblies = scriptCompilationResult.DataOut.Concat(codeGenDataOut).ToArray()
             });
         }
 
