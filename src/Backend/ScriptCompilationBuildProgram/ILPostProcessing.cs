@@ -32,11 +32,11 @@ namespace ScriptCompilationBuildProgram
         }
 
         public static NPath ExecutableFrom(NPath editorContentsPath) =>
-            (NPath)$"{editorContentsPath}/Tools/ILPostProcessorRunner/ILPostProcessorRunner.exe";
+            $"{editorContentsPath}/Tools/ILPostProcessorRunner/ILPostProcessorRunner.exe";
 
         public static IEnumerable<DotNetAssembly> SetupInvocation(ConfigurationData configurationData, DotNetAssembly[] codeGenAssemblies, DotNetAssembly[] scriptAssemblies, AssemblyData[] scriptAssembliesData, NPath targetDirectory = null)
         {
-            var ilPostProcessorExe = ExecutableFrom((NPath)configurationData.EditorContentsPath);
+            var ilPostProcessorExe = ExecutableFrom(configurationData.EditorContentsPath);
             var netCoreRun = (NPath)(configurationData.EditorContentsPath + "/Tools/netcorerun/netcorerun" + HostPlatform.Exe);
             var ilPostProcessorExeFiles = ilPostProcessorExe.Parent.Files("*.dll").Append(ilPostProcessorExe).ToArray();
 

@@ -15,7 +15,7 @@ namespace ScriptCompilationBuildProgram
             {
                 var prefix = $"Packages/{package.Name}/";
                 if (path.StartsWith(prefix))
-                    return (NPath)$"{package.ResolvedPath}/{path.Substring(prefix.Length)}";
+                    return $"{package.ResolvedPath}/{path.Substring(prefix.Length)}";
             }
             return path;
         }

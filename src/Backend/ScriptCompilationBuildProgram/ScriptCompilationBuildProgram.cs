@@ -33,7 +33,7 @@ namespace ScriptCompilationBuildProgram
             if (scriptCompilationData.CodegenAssemblies != null)
             {
                 var codeGenCompilationResult = ScriptCompilation.SetupScriptCompilation(scriptCompilationData.CodegenAssemblies, ScriptCompilation.CodeGenDagNameFor(scriptCompilationData.BuildTarget), scriptCompilationData);
-                codeGenAssemblies = codeGenCompilationResult.AllAssemblies.ToArray();
+                codeGenAssemblies = codeGenCompilationResult.AllAssemblies;
                 codeGenDataOut = codeGenCompilationResult.DataOut;
             }
             else //If user has not used ILPostProcessingDependencies, then we just need to check in the actual script assemblies for codeGenAssemblies
